@@ -24,7 +24,10 @@ internal static class CloudRequests
         Unknown = 0,
         Rejected = 1,
         Failed = 2,
-        Succeeded = 3
+        Succeeded = 3,
+        UserAuthenticationFailure = Rejected,
+        ServerConnectionError = Failed,
+        Success = Succeeded
     }
 
     #region communication constant value

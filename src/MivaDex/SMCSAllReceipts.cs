@@ -56,7 +56,7 @@ namespace MivaDex
 
                 Thread thread = new Thread(delegate()
                 {
-                    OnUploadedDataResultEvent(CloudRequests.UploadBinary(data, emulation, characterCode, width, serverUrl, serverPath, resultUrl, accessToken, timestamp).result);
+                    OnUploadedDataResultEvent(CloudRequests.UploadBinary(data, emulation, characterCode, width, serverUrl, serverPath, resultUrl, accessToken, timestamp).Result2);
                 });
 
                 thread.Start();
@@ -79,7 +79,7 @@ namespace MivaDex
 
                 var thread = new Thread(delegate()
                 {
-                    OnUploadedBitmapResultEvent(CloudRequests.UploadImage(bitmapCopy, serverUrl, serverPath, resultUrl, accessToken, timestamp).result);
+                    OnUploadedBitmapResultEvent(CloudRequests.UploadImage(bitmapCopy, serverUrl, serverPath, resultUrl, accessToken, timestamp).Result2);
                 });
 
                 thread.Start();
@@ -96,7 +96,7 @@ namespace MivaDex
                 
                 var thread = new Thread(delegate()
                 {
-                    OnUpdatedStatusResultEvent(CloudRequests.UploadText(status, serverUrl, serverPath).result);
+                    OnUpdatedStatusResultEvent(CloudRequests.UploadText(status, serverUrl, serverPath).Result2);
                 });
 
                 thread.Start();
