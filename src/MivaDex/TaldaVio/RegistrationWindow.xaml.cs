@@ -76,7 +76,7 @@ namespace MivaDex.TaldaVio
                 break;
 
                 default:
-                rd.Source = new Uri( "Resources/Resource.en-us.xaml", UriKind.Relative );
+                rd.Source = new Uri( "/TaldaVio;component/Resources/Resource.en-us.xaml", UriKind.Relative );
                 break;
             }
 
