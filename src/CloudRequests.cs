@@ -32,6 +32,9 @@ internal static class CloudRequests
 
     #region communication constant value
 
+    // サーバーのURL (ホストプログラムの設定 appSettings で変更可能)
+    private static readonly string mServerUrl = System.Configuration.ConfigurationManager.AppSettings["TaldaVio.ServerUrl"] ?? "https://api.cloud.example/";
+
     private static readonly int mQrCodeCellSize = 4;
 
     private static readonly int mPrintMaxWidth = 320;
@@ -140,7 +143,7 @@ internal static class CloudRequests
                 postData.Add("password", password);
 
                 // 結果読み取り
-                byte[] responseFromServer = web.UploadValues("https://api.cloud.example/mobile/", postData);
+                byte[] responseFromServer = web.UploadValues(mServerUrl + "mobile/", postData);
 
                 //---------------------
                 //  リザルト
@@ -237,7 +240,7 @@ internal static class CloudRequests
                 postData.Add("device_id", deviceID);
 
                 // 結果読み取り
-                byte[] responseFromServer = web.UploadValues("https://api.cloud.example/mobile/connect", postData);
+                byte[] responseFromServer = web.UploadValues(mServerUrl + "mobile/connect", postData);
 
                 //---------------------
                 //  リザルト
@@ -288,7 +291,7 @@ internal static class CloudRequests
                 postData.Add("session", retailerSession);
 
                 // 結果読み取り
-                byte[] responseFromServer = web.UploadValues("https://api.cloud.example/mobile/add", postData);
+                byte[] responseFromServer = web.UploadValues(mServerUrl + "mobile/add", postData);
 
                 //---------------------
                 //  リザルト
@@ -323,7 +326,7 @@ internal static class CloudRequests
                                              string retailerSession, string retailerID, string deviceID, string receiptNo)
     {
         // Request String Text
-        string requestText = "https://api.cloud.example/receipts";
+        string requestText = mServerUrl + "receipts";
 
         DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(UploadBinParameter));
 
@@ -356,7 +359,7 @@ internal static class CloudRequests
         UploadOutcome result = new UploadOutcome(false, new RequestResult());
 
         // Request String Text
-        string requestText = "https://api.cloud.example/prints";
+        string requestText = mServerUrl + "prints";
 
         // ディザリングしたビットマップをTempファイルに保存
         string tempFilePath = ImageConverter.SaveTemporaryPng(ImageConverter.Dither(bmp));
@@ -388,7 +391,7 @@ internal static class CloudRequests
     public static UploadOutcome UploadText(string reciptID, string retailerID, string deviceID)
     {
         // Request String Text
-        string requestText = "https://api.cloud.example/prints/act";
+        string requestText = mServerUrl + "prints/act";
 
         // リクエストの作成
         string data = "retailer_id=" + retailerID;
@@ -435,7 +438,7 @@ internal static class CloudRequests
 
         string key = mail + "%24" + password + "%24" + hash;
 
-        string base64 = RijndaelHelper.EncryptWithFixedIv(key, "<ENCRYPTION_IV>", "<ENCRYPTION_KEY>");
+        string base64 = RijndaelHelper.EncryptWithFixedIv(key, "MivaDexTaldaVio1", "SmCloudSignIv016");
 
         string authorization = "SM-CLOUD" + base64;
 

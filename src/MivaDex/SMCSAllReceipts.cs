@@ -91,8 +91,8 @@ namespace MivaDex
             {
                 Configuration.Load();
 
-                string serverUrl = SettingsStore.DeviceName;
-                string serverPath = SettingsStore.UserName;
+                string serverUrl = SettingsStore.StoreId;
+                string serverPath = SettingsStore.ServerHost;
                 
                 var thread = new Thread(delegate()
                 {
