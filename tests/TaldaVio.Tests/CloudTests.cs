@@ -1,0 +1,143 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using MivaDex.StarIOExtension;
+using MivaDex.TaldaVio;
+using Xunit;
+
+// Runs against the stand-in cloud server that tests/run starts, with the account and folder it exports.
+public class CloudTests
+{
+    private static readonly string Email = Environment.GetEnvironmentVariable("CLOUD_SERVER_EMAIL");
+    private static readonly string Password = Environment.GetEnvironmentVariable("CLOUD_SERVER_PASSWORD");
+    private static readonly string Folder = Environment.GetEnvironmentVariable("CLOUD_SERVER_FOLDER");
+
+    // Logs in, creates a device and saves them as RegistrationWindow does.
+    private static void Register()
+    {
+        CloudRequests.LoginResult login = CloudRequests.Login(Email, Password);
+        CloudRequests.CreateDeviceResult device = CloudRequests.CreateDevice(login.Key2, login.RetailerSession2);
+        Assert.True(SMCloudServices.SetRegistrationConfigFilePath(SettingsTests.NewPath()));
+        SettingsStore.ApiToken = Email;
+        SettingsStore.Password = Password;
+        SettingsStore.OperatorId = login.RetailerSession2;
+        SettingsStore.DeviceName = login.Key2;
+        SettingsStore.TerminalId = login.RetailerName2;
+        SettingsStore.StoreId = login.RetailerId;
+        SettingsStore.ServerPort = device.DeviceName3;
+        SettingsStore.ServerHost = device.DeviceId;
+        SettingsStore.UserName = device.DeviceSession3;
+        SettingsStore.Save();
+        SettingsStore.ClearValues();
+    }
+
+    private static RequestResult Await(Action<EventHandler<RequestResult>> subscribe, Action<EventHandler<RequestResult>> unsubscribe, Action upload)
+    {
+        RequestResult result = null;
+        ManualResetEventSlim raised = new ManualResetEventSlim();
+        EventHandler<RequestResult> handler = (sender, e) => { result = e; raised.Set(); };
+        subscribe(handler);
+        try
+        {
+            upload();
+            Assert.True(raised.Wait(30000));
+        }
+        finally
+        {
+            unsubscribe(handler);
+        }
+        return result;
+    }
+
+    private static void AssertSignature(byte[] signature)
+    {
+        string text = Encoding.UTF8.GetString(signature);
+        Assert.StartsWith("SM-CLOUD", text);
+        Assert.NotEmpty(Convert.FromBase64String(text.Substring("SM-CLOUD".Length)));
+    }
+
+    [Fact]
+    public void LoginSucceedsOnlyWithTheAccountsPassword()
+    {
+        CloudRequests.LoginResult login = CloudRequests.Login(Email, Password);
+        Assert.Equal(CloudRequests.ResponseStatus.Succeeded, login.Status);
+        Assert.NotEmpty(login.Key2);
+        Assert.NotEmpty(login.RetailerSession2);
+        Assert.NotEmpty(login.RetailerId);
+
+        Assert.Equal(CloudRequests.ResponseStatus.Rejected, CloudRequests.Login(Email, Password + "x").Status);
+    }
+
+    [Fact]
+    public void CreatedDeviceConnectsWithANewSession()
+    {
+        CloudRequests.LoginResult login = CloudRequests.Login(Email, Password);
+        CloudRequests.CreateDeviceResult created = CloudRequests.CreateDevice(login.Key2, login.RetailerSession2);
+        Assert.True(created.Succeeded);
+        Assert.NotEmpty(created.DeviceId);
+
+        CloudRequests.ConnectResult connected = CloudRequests.ConnectDevice(login.Key2, login.RetailerSession2, created.DeviceId);
+        Assert.True(connected.Succeeded);
+        Assert.Equal(created.DeviceName3, connected.DeviceName2);
+        Assert.NotEqual(created.DeviceSession3, connected.DeviceSession2);
+
+        Assert.False(CloudRequests.ConnectDevice(login.Key2, login.RetailerSession2, "unknown").Succeeded);
+        Assert.False(CloudRequests.CreateDevice("unknown", login.RetailerSession2).Succeeded);
+    }
+
+    [Fact]
+    public void RegisteredDeviceUploadsDataImageAndStatus()
+    {
+        Register();
+        byte[] data = Encoding.ASCII.GetBytes("receipt " + Guid.NewGuid());
+        byte[] dataSignature = null;
+        RequestResult dataResult = Await(h => SMCSAllReceipts.UploadedDataResultEvent += h, h => SMCSAllReceipts.UploadedDataResultEvent -= h,
+            () => dataSignature = SMCSAllReceipts.UploadData(data, Emulation.StarPRNT, CharacterCode.Standard, 576));
+        Assert.Equal(200, dataResult.StatusCode);
+        Assert.Contains(Directory.GetFiles(Folder), file => File.ReadAllBytes(file).SequenceEqual(data));
+        AssertSignature(dataSignature);
+
+        string[] imagesBefore = Directory.GetFiles(Folder, "*.png");
+        Bitmap gray = new Bitmap(16, 16);
+        using (Graphics graphics = Graphics.FromImage(gray))
+        {
+            graphics.Clear(Color.FromArgb(128, 128, 128));
+        }
+        byte[] bitmapSignature = null;
+        RequestResult bitmapResult = Await(h => SMCSAllReceipts.UploadedBitmapResultEvent += h, h => SMCSAllReceipts.UploadedBitmapResultEvent -= h,
+            () => bitmapSignature = SMCSAllReceipts.UploadBitmap(gray));
+        Assert.Equal(200, bitmapResult.StatusCode);
+        AssertSignature(bitmapSignature);
+        // the image arrives dithered: black and white dots only
+        string image = Assert.Single(Directory.GetFiles(Folder, "*.png").Except(imagesBefore));
+        using (Bitmap received = new Bitmap(image))
+        {
+            Color[] dots = Enumerable.Range(0, 16 * 16).Select(i => received.GetPixel(i % 16, i / 16)).ToArray();
+            Assert.All(dots, dot => Assert.Contains(dot.ToArgb(), new[] { Color.Black.ToArgb(), Color.White.ToArgb() }));
+            Assert.Contains(dots, dot => dot.ToArgb() == Color.Black.ToArgb());
+            Assert.Contains(dots, dot => dot.ToArgb() == Color.White.ToArgb());
+        }
+
+        string status = "printed " + Guid.NewGuid();
+        RequestResult statusResult = Await(h => SMCSAllReceipts.UpdatedStatusResultEvent += h, h => SMCSAllReceipts.UpdatedStatusResultEvent -= h,
+            () => SMCSAllReceipts.UpdateStatus(status));
+        Assert.Equal(200, statusResult.StatusCode);
+        // retailer id, device id and the status
+        Assert.Contains(SettingsStore.StoreId + " " + SettingsStore.ServerHost + " " + status, File.ReadAllText(Path.Combine(Folder, "status.txt")));
+    }
+
+    [Fact]
+    public void UploadWithoutRegistrationIsRefused()
+    {
+        Assert.True(SMCloudServices.SetRegistrationConfigFilePath(SettingsTests.NewPath()));
+        SettingsStore.ClearValues();
+
+        RequestResult result = Await(h => SMCSAllReceipts.UploadedDataResultEvent += h, h => SMCSAllReceipts.UploadedDataResultEvent -= h,
+            () => SMCSAllReceipts.UploadData(new byte[] { 1 }, Emulation.StarPRNT, CharacterCode.Standard, 576));
+        Assert.Equal(400, result.StatusCode);
+        Assert.NotEmpty(result.ErrorMessage);
+    }
+}
