@@ -23,8 +23,9 @@ internal static class Program
             Console.WriteLine("Not a usable registration file: " + args[0]);
             return 1;
         }
-        Console.WriteLine("Registered: " + SMCloudServices.IsRegistered());
-        if (!SMCloudServices.IsRegistered() && isWindows)
+        bool isRegistered = SMCloudServices.IsRegistered();
+        Console.WriteLine("Registered: " + isRegistered);
+        if (!isRegistered && isWindows)
         {
             ShowRegistrationView();
         }
