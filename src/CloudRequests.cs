@@ -375,7 +375,7 @@ internal static class CloudRequests
             data += "&session=" + retailerSession;
             data += "&device_id=" + deviceID;
             data += "&retailer_id=" + retailerID;
-            data += "&base64=" + Convert.ToBase64String(buffer);
+            data += "&base64=" + WebUtility.UrlEncode(Convert.ToBase64String(buffer));
             data += @"&path=" + retailerID + deviceID + displayName + ".png";
             data += @"&encoding=base64";
 

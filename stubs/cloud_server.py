@@ -24,12 +24,12 @@ def safe_name(name):
     return re.sub(r"[^A-Za-z0-9._-]", "_", name)
 
 
-def form(body, encoded=True):
-    """Reads a form as the client sends it: UploadValues encodes it, UploadImage and UploadText don't."""
+def form(body):
+    """Reads a form as an application/x-www-form-urlencoded body is read."""
     fields = {}
     for pair in body.split("&"):
         name, _, value = pair.partition("=")
-        fields[name] = unquote_plus(value) if encoded else value
+        fields[name] = unquote_plus(value)
     return fields
 
 
@@ -90,7 +90,7 @@ class Handler(BaseHTTPRequestHandler):
         return 200, None
 
     def route_prints(self, body):
-        f = form(body, False)
+        f = form(body)
         fields = ("key", "session", "device_id", "retailer_id", "base64", "path", "encoding")
         if any(not f.get(k) for k in fields):
             return 400, None
@@ -98,7 +98,7 @@ class Handler(BaseHTTPRequestHandler):
         return 200, None
 
     def route_prints_act(self, body):
-        f = form(body, False)
+        f = form(body)
         fields = ("retailer_id", "device_id", "receipt_id")
         if any(not f.get(k) for k in fields):
             return 400, None
