@@ -52,7 +52,7 @@ namespace MivaDex
                 string serverPath = SettingsStore.UserName;
                 string resultUrl = SettingsStore.StoreId;
                 string accessToken = SettingsStore.ServerHost;
-                string timestamp = DateTime.Now.ToString("E, dd MMM yyyy HH:mm:ss") + " GMT";
+                string timestamp = DateTime.UtcNow.ToString("ddd, dd MMM yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + " GMT";
 
                 Thread thread = new Thread(delegate()
                 {
@@ -73,7 +73,7 @@ namespace MivaDex
                 string resultUrl = SettingsStore.StoreId;
                 string accessToken = SettingsStore.ServerHost;
 
-                string timestamp = DateTime.Now.ToString("E, dd MMM yyyy HH:mm:ss") + " GMT";
+                string timestamp = DateTime.UtcNow.ToString("ddd, dd MMM yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + " GMT";
 
                 Bitmap bitmapCopy = new Bitmap(bitmap);
 

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -97,7 +98,12 @@ public class CloudTests
         RequestResult dataResult = Await(h => SMCSAllReceipts.UploadedDataResultEvent += h, h => SMCSAllReceipts.UploadedDataResultEvent -= h,
             () => dataSignature = SMCSAllReceipts.UploadData(data, Emulation.StarPRNT, CharacterCode.Standard, 576));
         Assert.Equal(200, dataResult.StatusCode);
-        Assert.Contains(Directory.GetFiles(Folder), file => File.ReadAllBytes(file).SequenceEqual(data));
+        string dataFile = Path.GetFileName(Assert.Single(Directory.GetFiles(Folder), file => File.ReadAllBytes(file).SequenceEqual(data)));
+        // named by retailer id, device id and the upload's time in GMT, as the stand-in writes it
+        string prefix = SettingsStore.StoreId + SettingsStore.ServerHost;
+        DateTime uploaded = DateTime.ParseExact(dataFile.Substring(prefix.Length), "ddd__dd_MMM_yyyy_HH_mm_ss_'GMT.bin'",
+            CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
+        Assert.InRange(DateTime.UtcNow - uploaded, TimeSpan.Zero, TimeSpan.FromMinutes(1));
         AssertSignature(dataSignature);
 
         string[] imagesBefore = Directory.GetFiles(Folder, "*.png");
