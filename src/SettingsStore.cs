@@ -45,7 +45,8 @@ internal static class SettingsStore
     /// <summary>
     /// 設定ファイルに設定を保存
     /// </summary>
-    public static void Save()
+    /// <returns>true:保存成功/false:保存失敗</returns>
+    public static bool Save()
     {
         try
         {
@@ -68,7 +69,9 @@ internal static class SettingsStore
         }
         catch(System.Exception)
         {
+            return false;
         }
+        return true;
     }
 
     /// <summary>

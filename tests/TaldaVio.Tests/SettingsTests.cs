@@ -32,7 +32,7 @@ public class SettingsTests
         SettingsStore.TerminalId = "Corner shop";
         SettingsStore.OperatorId = "retailer-session";
         SettingsStore.ApiToken = "user@example.com";
-        SettingsStore.Save();
+        Assert.True(SettingsStore.Save());
         string[] saved = Values();
         SettingsStore.ClearValues();
         return saved;
@@ -61,6 +61,20 @@ public class SettingsTests
         document.Save(path);
 
         Assert.False(SMCloudServices.IsRegistered());
+    }
+
+    [Fact]
+    public void SaveWithAValueMissingFailsAndKeepsTheSavedRegistration()
+    {
+        string path = NewPath();
+        string[] saved = SaveRegistration(path);
+        Assert.True(SMCloudServices.IsRegistered());
+        SettingsStore.TerminalId = null;
+
+        Assert.False(SettingsStore.Save());
+        SettingsStore.ClearValues();
+        Assert.True(SMCloudServices.IsRegistered());
+        Assert.Equal(saved, Values());
     }
 
     [Fact]

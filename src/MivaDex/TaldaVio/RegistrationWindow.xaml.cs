@@ -240,11 +240,10 @@ namespace MivaDex.TaldaVio
         private void Registration()
         {
             CloudRequests.CreateDeviceResult registrationResult = RequestRegistration( SettingsStore.DeviceName, SettingsStore.OperatorId );
-            if ( registrationResult.Succeeded )
+            if ( registrationResult.Succeeded && SettingsStore.Save() )
             {
                 System.Windows.Forms.MessageBox.Show( (string)this.Resources[ ResourceLocator.GetString( 8704 ) ], (string)this.Resources[ ResourceLocator.GetString( 8740 ) ], System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk );
                 UpdateInformationLable();
-                SettingsStore.Save();
                 return;
             }
 
