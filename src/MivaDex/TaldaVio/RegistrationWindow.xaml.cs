@@ -67,7 +67,7 @@ namespace MivaDex.TaldaVio
         private void LoadLanguage()
         {
             var rd = new ResourceDictionary();
-            string currentCulture = System.Globalization.CultureInfo.CurrentUICulture.Name;
+            string currentCulture = System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName;
 
             switch ( currentCulture )
             {
