@@ -362,7 +362,9 @@ internal static class CloudRequests
         string requestText = mServerUrl + "prints";
 
         // ディザリングしたビットマップをTempファイルに保存
-        string tempFilePath = ImageConverter.SaveTemporaryPng(ImageConverter.Dither(bmp));
+        Bitmap ditheredBitmap = ImageConverter.Dither(bmp);
+        string tempFilePath = ImageConverter.SaveTemporaryPng(ditheredBitmap);
+        ditheredBitmap.Dispose();
         // エンコードして送る
         using (FileStream fileStream = File.OpenRead(tempFilePath))
         {

@@ -31,9 +31,12 @@ internal class DitheredBitmap
             newImageHeight = (int) (newImageHeight * rate);
         }
 
-        speicalizedImage = Resize( speicalizedImage, printWidth, newImageHeight );
+        System.Drawing.Bitmap resizedImage = Resize( speicalizedImage, printWidth, newImageHeight );
+        speicalizedImage.Dispose();
+        speicalizedImage = resizedImage;
 
         this.Pixels = ToColorArray( speicalizedImage );
+        speicalizedImage.Dispose();
         this.Height = newImageHeight;
         this.Width = printWidth;
 
@@ -98,6 +101,7 @@ internal class DitheredBitmap
         graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
 
         graphics.DrawImage( image, 0, 0, result.Width, result.Height );
+        graphics.Dispose();
 
         return result;
     }

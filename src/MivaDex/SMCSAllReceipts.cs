@@ -80,6 +80,7 @@ namespace MivaDex
                 var thread = new Thread(delegate()
                 {
                     OnUploadedBitmapResultEvent(CloudRequests.UploadImage(bitmapCopy, serverUrl, serverPath, resultUrl, accessToken, timestamp).Result2);
+                    bitmapCopy.Dispose();
                 });
 
                 thread.Start();
