@@ -48,9 +48,9 @@ internal static class CloudRequests
     public struct LoginResult
     {
         public ResponseStatus Status { get; set; }
-        public string RetailerSession2 { get; set; }
-        public string Key2 { get; set; }
-        public string RetailerName2 { get; set; }
+        public string RetailerSession { get; set; }
+        public string Key { get; set; }
+        public string RetailerName { get; set; }
         public string RetailerId { get; set; }
 
         // constructor
@@ -58,9 +58,9 @@ internal static class CloudRequests
             : this()
         {
             Status = status;
-            RetailerSession2 = retailerSession;
-            Key2 = key;
-            RetailerName2 = retailerName;
+            RetailerSession = retailerSession;
+            Key = key;
+            RetailerName = retailerName;
             RetailerId = retailerID;
         }
     }
@@ -69,16 +69,16 @@ internal static class CloudRequests
     public struct ConnectResult
     {
         public bool Succeeded { get; set; }
-        public string DeviceName2 { get; set; }
-        public string DeviceSession2 { get; set; }
+        public string DeviceName { get; set; }
+        public string DeviceSession { get; set; }
 
         // constructor
         public ConnectResult(bool succeeded, string deviceName, string deviceSession)
             : this()
         {
             Succeeded = succeeded;
-            DeviceName2 = deviceName;
-            DeviceSession2 = deviceSession;
+            DeviceName = deviceName;
+            DeviceSession = deviceSession;
         }
     }
 
@@ -86,18 +86,18 @@ internal static class CloudRequests
     public struct CreateDeviceResult
     {
         public bool Succeeded { get; set; }
-        public string DeviceName3 { get; set; }
+        public string DeviceName { get; set; }
         public string DeviceId { get; set; }
-        public string DeviceSession3 { get; set; }
+        public string DeviceSession { get; set; }
 
         // constructor
         public CreateDeviceResult(bool succeeded, string deviceName, string deviceID, string deviceSession)
             : this()
         {
             Succeeded = succeeded;
-            DeviceName3 = deviceName;
+            DeviceName = deviceName;
             DeviceId = deviceID;
-            DeviceSession3 = deviceSession;
+            DeviceSession = deviceSession;
         }
     }
 
@@ -105,13 +105,13 @@ internal static class CloudRequests
     public struct UploadOutcome
     {
         public bool Success;
-        public RequestResult Result2;
+        public RequestResult Result;
 
         // constructor
         public UploadOutcome(bool success, RequestResult result)
         {
             Success = success;
-            Result2 = result;
+            Result = result;
         }
     }
 
@@ -160,9 +160,9 @@ internal static class CloudRequests
                     // Success
                     if (response.Result != null)
                     {
-                        result.RetailerSession2 = response.Result.RetailerSession;
-                        result.Key2 = response.Result.Key;
-                        result.RetailerName2 = response.Result.RetailerName;
+                        result.RetailerSession = response.Result.RetailerSession;
+                        result.Key = response.Result.Key;
+                        result.RetailerName = response.Result.RetailerName;
                         result.RetailerId = response.Result.RetailerID;
                         result.Status = ResponseStatus.Succeeded;
                     }
@@ -254,8 +254,8 @@ internal static class CloudRequests
                     // Json->Object（デシリアライズ）
                     ConnectResponse response = (ConnectResponse)ser.ReadObject(ms);
 
-                    result.DeviceName2 = response.Result.DeviceName;
-                    result.DeviceSession2 = response.Result.DeviceSession;
+                    result.DeviceName = response.Result.DeviceName;
+                    result.DeviceSession = response.Result.DeviceSession;
                 }
             }
             result.Succeeded = true;
@@ -305,9 +305,9 @@ internal static class CloudRequests
                     // Json->Object（デシリアライズ）
                     CreateResponse response = (CreateResponse)ser.ReadObject(ms);
 
-                    result.DeviceName3 = response.Result.DeviceName;
+                    result.DeviceName = response.Result.DeviceName;
                     result.DeviceId = response.Result.DeviceID;
-                    result.DeviceSession3 = response.Result.DeviceSession;
+                    result.DeviceSession = response.Result.DeviceSession;
                 }
                 result.Succeeded = true;
             }
@@ -623,7 +623,7 @@ internal static class CloudRequests
                 web.UploadString(requestText, dataText);
             }
             result.Success = true;
-            result.Result2.StatusCode = 200;
+            result.Result.StatusCode = 200;
         }
         // Exception - Protocol Error
         catch (WebException webExc)
@@ -631,14 +631,14 @@ internal static class CloudRequests
             if (webExc.Status == WebExceptionStatus.ProtocolError)
             {
                 HttpWebResponse response = (HttpWebResponse)webExc.Response;
-                result.Result2.StatusCode = (int)response.StatusCode;
+                result.Result.StatusCode = (int)response.StatusCode;
             }
-            result.Result2.ErrorMessage = webExc.Message;
+            result.Result.ErrorMessage = webExc.Message;
         }
         // Exception - something is wrong
         catch (Exception exc)
         {
-            result.Result2.ErrorMessage = exc.Message;
+            result.Result.ErrorMessage = exc.Message;
         }
 
         return result;

@@ -56,7 +56,7 @@ namespace MivaDex
 
                 Thread thread = new Thread(delegate()
                 {
-                    OnUploadedDataResultEvent(CloudRequests.UploadBinary(data, emulation, characterCode, width, serverUrl, serverPath, resultUrl, accessToken, timestamp).Result2);
+                    OnUploadedDataResultEvent(CloudRequests.UploadBinary(data, emulation, characterCode, width, serverUrl, serverPath, resultUrl, accessToken, timestamp).Result);
                 });
 
                 thread.Start();
@@ -79,7 +79,7 @@ namespace MivaDex
 
                 var thread = new Thread(delegate()
                 {
-                    OnUploadedBitmapResultEvent(CloudRequests.UploadImage(bitmapCopy, serverUrl, serverPath, resultUrl, accessToken, timestamp).Result2);
+                    OnUploadedBitmapResultEvent(CloudRequests.UploadImage(bitmapCopy, serverUrl, serverPath, resultUrl, accessToken, timestamp).Result);
                     bitmapCopy.Dispose();
                 });
 
@@ -97,7 +97,7 @@ namespace MivaDex
                 
                 var thread = new Thread(delegate()
                 {
-                    OnUpdatedStatusResultEvent(CloudRequests.UploadText(status, serverUrl, serverPath).Result2);
+                    OnUpdatedStatusResultEvent(CloudRequests.UploadText(status, serverUrl, serverPath).Result);
                 });
 
                 thread.Start();

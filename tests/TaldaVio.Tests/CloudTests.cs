@@ -20,17 +20,17 @@ public class CloudTests
     private static void Register()
     {
         CloudRequests.LoginResult login = CloudRequests.Login(Email, Password);
-        CloudRequests.CreateDeviceResult device = CloudRequests.CreateDevice(login.Key2, login.RetailerSession2);
+        CloudRequests.CreateDeviceResult device = CloudRequests.CreateDevice(login.Key, login.RetailerSession);
         Assert.True(SMCloudServices.SetRegistrationConfigFilePath(SettingsTests.NewPath()));
         SettingsStore.ApiToken = Email;
         SettingsStore.Password = Password;
-        SettingsStore.OperatorId = login.RetailerSession2;
-        SettingsStore.DeviceName = login.Key2;
-        SettingsStore.TerminalId = login.RetailerName2;
+        SettingsStore.OperatorId = login.RetailerSession;
+        SettingsStore.DeviceName = login.Key;
+        SettingsStore.TerminalId = login.RetailerName;
         SettingsStore.StoreId = login.RetailerId;
-        SettingsStore.ServerPort = device.DeviceName3;
+        SettingsStore.ServerPort = device.DeviceName;
         SettingsStore.ServerHost = device.DeviceId;
-        SettingsStore.UserName = device.DeviceSession3;
+        SettingsStore.UserName = device.DeviceSession;
         SettingsStore.Save();
         SettingsStore.ClearValues();
     }
@@ -65,8 +65,8 @@ public class CloudTests
     {
         CloudRequests.LoginResult login = CloudRequests.Login(Email, Password);
         Assert.Equal(CloudRequests.ResponseStatus.Succeeded, login.Status);
-        Assert.NotEmpty(login.Key2);
-        Assert.NotEmpty(login.RetailerSession2);
+        Assert.NotEmpty(login.Key);
+        Assert.NotEmpty(login.RetailerSession);
         Assert.NotEmpty(login.RetailerId);
 
         Assert.Equal(CloudRequests.ResponseStatus.Rejected, CloudRequests.Login(Email, Password + "x").Status);
@@ -76,17 +76,17 @@ public class CloudTests
     public void CreatedDeviceConnectsWithANewSession()
     {
         CloudRequests.LoginResult login = CloudRequests.Login(Email, Password);
-        CloudRequests.CreateDeviceResult created = CloudRequests.CreateDevice(login.Key2, login.RetailerSession2);
+        CloudRequests.CreateDeviceResult created = CloudRequests.CreateDevice(login.Key, login.RetailerSession);
         Assert.True(created.Succeeded);
         Assert.NotEmpty(created.DeviceId);
 
-        CloudRequests.ConnectResult connected = CloudRequests.ConnectDevice(login.Key2, login.RetailerSession2, created.DeviceId);
+        CloudRequests.ConnectResult connected = CloudRequests.ConnectDevice(login.Key, login.RetailerSession, created.DeviceId);
         Assert.True(connected.Succeeded);
-        Assert.Equal(created.DeviceName3, connected.DeviceName2);
-        Assert.NotEqual(created.DeviceSession3, connected.DeviceSession2);
+        Assert.Equal(created.DeviceName, connected.DeviceName);
+        Assert.NotEqual(created.DeviceSession, connected.DeviceSession);
 
-        Assert.False(CloudRequests.ConnectDevice(login.Key2, login.RetailerSession2, "unknown").Succeeded);
-        Assert.False(CloudRequests.CreateDevice("unknown", login.RetailerSession2).Succeeded);
+        Assert.False(CloudRequests.ConnectDevice(login.Key, login.RetailerSession, "unknown").Succeeded);
+        Assert.False(CloudRequests.CreateDevice("unknown", login.RetailerSession).Succeeded);
     }
 
     [Fact]

@@ -148,9 +148,9 @@ namespace MivaDex.TaldaVio
         {
             SettingsStore.ApiToken = userName;
             SettingsStore.Password = password;
-            SettingsStore.OperatorId = loginResult.RetailerSession2;
-            SettingsStore.DeviceName = loginResult.Key2;
-            SettingsStore.TerminalId = loginResult.RetailerName2;
+            SettingsStore.OperatorId = loginResult.RetailerSession;
+            SettingsStore.DeviceName = loginResult.Key;
+            SettingsStore.TerminalId = loginResult.RetailerName;
             SettingsStore.StoreId = loginResult.RetailerId;
         }
 
@@ -160,9 +160,9 @@ namespace MivaDex.TaldaVio
         /// <param name="loginResult">The result of login.</param>
         private void SaveLoginData( CloudRequests.LoginResult loginResult )
         {
-            SettingsStore.OperatorId = loginResult.RetailerSession2;
-            SettingsStore.DeviceName = loginResult.Key2;
-            SettingsStore.TerminalId = loginResult.RetailerName2;
+            SettingsStore.OperatorId = loginResult.RetailerSession;
+            SettingsStore.DeviceName = loginResult.Key;
+            SettingsStore.TerminalId = loginResult.RetailerName;
             SettingsStore.StoreId = loginResult.RetailerId;
         }
 
@@ -172,9 +172,9 @@ namespace MivaDex.TaldaVio
         /// <param name="resistrationResult">The result of registration.</param>
         private void SaveRegistrationData( CloudRequests.CreateDeviceResult resistrationResult )
         {
-            SettingsStore.ServerPort = resistrationResult.DeviceName3;
+            SettingsStore.ServerPort = resistrationResult.DeviceName;
             SettingsStore.ServerHost = resistrationResult.DeviceId;
-            SettingsStore.UserName = resistrationResult.DeviceSession3;
+            SettingsStore.UserName = resistrationResult.DeviceSession;
         }
 
         /// <summary>
@@ -183,8 +183,8 @@ namespace MivaDex.TaldaVio
         /// <param name="connectResult">The result of connection.</param>
         private void SaveConnectionData( CloudRequests.ConnectResult connectResult )
         {
-            SettingsStore.ServerPort = connectResult.DeviceName2;
-            SettingsStore.UserName = connectResult.DeviceSession2;
+            SettingsStore.ServerPort = connectResult.DeviceName;
+            SettingsStore.UserName = connectResult.DeviceSession;
         }
 
         /// <summary>
