@@ -22,12 +22,9 @@ internal static class CloudRequests
     public enum ResponseStatus
     {
         Unknown = 0,
-        Rejected = 1,
-        Failed = 2,
-        Succeeded = 3,
-        UserAuthenticationFailure = Rejected,
-        ServerConnectionError = Failed,
-        Success = Succeeded
+        UserAuthenticationFailure = 1,
+        ServerConnectionError = 2,
+        Success = 3
     }
 
     #region communication constant value
@@ -164,7 +161,7 @@ internal static class CloudRequests
                         result.Key = response.Result.Key;
                         result.RetailerName = response.Result.RetailerName;
                         result.RetailerId = response.Result.RetailerID;
-                        result.Status = ResponseStatus.Succeeded;
+                        result.Status = ResponseStatus.Success;
                     }
                     // Error
                     else
@@ -181,7 +178,7 @@ internal static class CloudRequests
 
                         if ((400 <= statusCode) && (statusCode <= 499))
                         {
-                            result.Status = ResponseStatus.Rejected;
+                            result.Status = ResponseStatus.UserAuthenticationFailure;
                         }
                         else
                         {
@@ -194,13 +191,13 @@ internal static class CloudRequests
         // Exception - Protocol Error
         catch (WebException webExc)
         {
-            result.Status = ResponseStatus.Failed;
+            result.Status = ResponseStatus.ServerConnectionError;
             if (webExc.Status == WebExceptionStatus.ProtocolError)
             {
                 int statusCode = (int)((HttpWebResponse)webExc.Response).StatusCode;
                 if ((400 <= statusCode) && (statusCode <= 499))
                 {
-                    result.Status = ResponseStatus.Rejected;
+                    result.Status = ResponseStatus.UserAuthenticationFailure;
                 }
                 else
                 {
@@ -211,7 +208,7 @@ internal static class CloudRequests
         // Exception - something is wrong
         catch (Exception)
         {
-            result.Status = ResponseStatus.Failed;
+            result.Status = ResponseStatus.ServerConnectionError;
         }
 
         return result;

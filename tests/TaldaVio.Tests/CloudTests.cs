@@ -64,12 +64,12 @@ public class CloudTests
     public void LoginSucceedsOnlyWithTheAccountsPassword()
     {
         CloudRequests.LoginResult login = CloudRequests.Login(Email, Password);
-        Assert.Equal(CloudRequests.ResponseStatus.Succeeded, login.Status);
+        Assert.Equal(CloudRequests.ResponseStatus.Success, login.Status);
         Assert.NotEmpty(login.Key);
         Assert.NotEmpty(login.RetailerSession);
         Assert.NotEmpty(login.RetailerId);
 
-        Assert.Equal(CloudRequests.ResponseStatus.Rejected, CloudRequests.Login(Email, Password + "x").Status);
+        Assert.Equal(CloudRequests.ResponseStatus.UserAuthenticationFailure, CloudRequests.Login(Email, Password + "x").Status);
     }
 
     [Fact]
