@@ -411,7 +411,7 @@ internal static class CloudRequests
         string uri = "https://www.cloud.example/";
         if (!page.Equals(""))
         {
-            uri = uri + ResourceLocator.qj(10274) + page;
+            uri = uri + ResourceLocator.GetString(10274) + page;
         }
         // デフォルトブラウザでページが開く
         Process.Start(uri);
@@ -426,7 +426,7 @@ internal static class CloudRequests
     // 現在のバージョンのWebページを開く
     public static void OpenVersionPage()
     {
-        Process.Start(ResourceLocator.qj(10458) + SMCloudServices.GetSMCloudServicesVersion());
+        Process.Start(ResourceLocator.GetString(10458) + SMCloudServices.GetSMCloudServicesVersion());
     }
 
     // 認証データの取得

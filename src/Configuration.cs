@@ -45,7 +45,7 @@ internal static class Configuration
     /// 設定ファイルのフォルダを作成
     /// </summary>
     /// <param name="path">設定ファイルのパス</param>
-    public static void pw(string path)
+    public static void CreateConfigFileFolder(string path)
     {
         System.IO.Directory.CreateDirectory( System.IO.Path.GetDirectoryName( System.IO.Path.GetFullPath( path ) ) );
     }

@@ -48,15 +48,4 @@ internal static class ResourceLocator
     {
         return strings[id];
     }
-
-    /// <summary>
-    /// IDから文字列を取得 (旧名)
-    /// </summary>
-    /// <param name="id">ID</param>
-    /// <returns>文字列</returns>
-    [System.Obsolete( "Use GetString." )]
-    public static string qj(int id)
-    {
-        return GetString( id );
-    }
 }

@@ -20,10 +20,8 @@ internal static class SettingsStore
     public static string OperatorId { get { return operatorId; } set { operatorId = value; } }
     public static string ApiToken { get { return apiToken; } set { apiToken = value; } }
     public static string SettingsFilePath { get { return settingsFilePath; } set { settingsFilePath = value; } }
-#pragma warning disable 618
-    private static string encryptionPassword = ResourceLocator.qj(8309);
-    private static string encryptionSalt = ResourceLocator.qj(8210);
-#pragma warning restore 618
+    private static string encryptionPassword = ResourceLocator.GetString(8309);
+    private static string encryptionSalt = ResourceLocator.GetString(8210);
 
     /// <summary>
     /// 設定ファイルから設定が読み込まれていることを検査
@@ -50,20 +48,18 @@ internal static class SettingsStore
     {
         try
         {
-            Configuration.pw( SettingsFilePath );
+            Configuration.CreateConfigFileFolder( SettingsFilePath );
             System.Xml.XmlDocument document = new System.Xml.XmlDocument();
-#pragma warning disable 618
-            System.Xml.XmlElement root = document.CreateElement( ResourceLocator.qj(8504) );
-            WriteElement( document, root, ResourceLocator.qj(8501), ServerHost );
-            WriteElement( document, root, ResourceLocator.qj(8490), ServerPort );
-            WriteElement( document, root, ResourceLocator.qj(8481), UserName );
-            WriteElement( document, root, ResourceLocator.qj(8659), DeviceName );
-            WriteElement( document, root, ResourceLocator.qj(8655), Password );
-            WriteElement( document, root, ResourceLocator.qj(8644), StoreId );
-            WriteElement( document, root, ResourceLocator.qj(8699), TerminalId );
-            WriteElement( document, root, ResourceLocator.qj(8684), OperatorId );
-            WriteElement( document, root, ResourceLocator.qj(8604), ApiToken );
-#pragma warning restore 618
+            System.Xml.XmlElement root = document.CreateElement( ResourceLocator.GetString(8504) );
+            WriteElement( document, root, ResourceLocator.GetString(8501), ServerHost );
+            WriteElement( document, root, ResourceLocator.GetString(8490), ServerPort );
+            WriteElement( document, root, ResourceLocator.GetString(8481), UserName );
+            WriteElement( document, root, ResourceLocator.GetString(8659), DeviceName );
+            WriteElement( document, root, ResourceLocator.GetString(8655), Password );
+            WriteElement( document, root, ResourceLocator.GetString(8644), StoreId );
+            WriteElement( document, root, ResourceLocator.GetString(8699), TerminalId );
+            WriteElement( document, root, ResourceLocator.GetString(8684), OperatorId );
+            WriteElement( document, root, ResourceLocator.GetString(8604), ApiToken );
             document.AppendChild( root );
             document.Save( SettingsFilePath );
         }
@@ -90,17 +86,15 @@ internal static class SettingsStore
             System.Xml.XmlDocument document = new System.Xml.XmlDocument();
             document.XmlResolver = null;
             document.Load( SettingsFilePath );
-#pragma warning disable 618
-            ServerHost = ReadElement( document, ResourceLocator.qj(8597) );
-            ServerPort = ReadElement( document, ResourceLocator.qj(8586) );
-            UserName = ReadElement( document, ResourceLocator.qj(8577) );
-            DeviceName = ReadElement( document, ResourceLocator.qj(8627) );
-            Password = ReadElement( document, ResourceLocator.qj(8623) );
-            StoreId = ReadElement( document, ResourceLocator.qj(8612) );
-            TerminalId = ReadElement( document, ResourceLocator.qj(8283) );
-            OperatorId = ReadElement( document, ResourceLocator.qj(8268) );
-            ApiToken = ReadElement( document, ResourceLocator.qj(8316) );
-#pragma warning restore 618
+            ServerHost = ReadElement( document, ResourceLocator.GetString(8597) );
+            ServerPort = ReadElement( document, ResourceLocator.GetString(8586) );
+            UserName = ReadElement( document, ResourceLocator.GetString(8577) );
+            DeviceName = ReadElement( document, ResourceLocator.GetString(8627) );
+            Password = ReadElement( document, ResourceLocator.GetString(8623) );
+            StoreId = ReadElement( document, ResourceLocator.GetString(8612) );
+            TerminalId = ReadElement( document, ResourceLocator.GetString(8283) );
+            OperatorId = ReadElement( document, ResourceLocator.GetString(8268) );
+            ApiToken = ReadElement( document, ResourceLocator.GetString(8316) );
         }
         catch(System.Exception)
         {
