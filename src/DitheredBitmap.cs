@@ -140,7 +140,7 @@ internal class DitheredBitmap
             return false;
         }
 
-        return ((int) temp.R + temp.G + temp.B) / 3 < 127;
+        return (temp.R + temp.G + temp.B) / 3 < 127;
     }
 
     /// <summary>

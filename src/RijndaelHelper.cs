@@ -10,11 +10,9 @@ internal static class RijndaelHelper
     {
         System.Security.Cryptography.RijndaelManaged cipher = new System.Security.Cryptography.RijndaelManaged();
         byte[] key, iv;
-        string _password = password;
-        string _salt = salt;
         int keySize = cipher.KeySize;
         int blockSize = cipher.BlockSize;
-        DeriveKeyAndIv( _password, _salt, keySize, blockSize, out key, out iv );
+        DeriveKeyAndIv( password, salt, keySize, blockSize, out key, out iv );
         cipher.Key = key;
         cipher.IV = iv;
 
@@ -38,11 +36,9 @@ internal static class RijndaelHelper
         {
             System.Security.Cryptography.RijndaelManaged DecryptionCipher = new System.Security.Cryptography.RijndaelManaged();
             byte[]          DecryptionKey,DecryptionIV;
-            string DecryptionPassword = password;
-            string DecryptionSalt = salt;
             int		DecryptionKeySize = DecryptionCipher.KeySize;
             int		DecryptionBlockSize = DecryptionCipher.BlockSize;
-            DeriveKeyAndIv(DecryptionPassword, DecryptionSalt,DecryptionKeySize,DecryptionBlockSize,out DecryptionKey,out DecryptionIV);
+            DeriveKeyAndIv(password, salt,DecryptionKeySize,DecryptionBlockSize,out DecryptionKey,out DecryptionIV);
             DecryptionCipher.Key = DecryptionKey;
             DecryptionCipher.IV = DecryptionIV;
 

@@ -127,8 +127,7 @@ internal static class SettingsStore
     public static void WriteElement(System.Xml.XmlDocument document, System.Xml.XmlElement root, string elementName,
             string elementValue)
     {
-        string temp = RijndaelHelper.Encrypt( elementValue, encryptionPassword, encryptionSalt );
-        elementValue = temp;
+        elementValue = RijndaelHelper.Encrypt( elementValue, encryptionPassword, encryptionSalt );
 
         System.Xml.XmlElement element = document.CreateElement( elementName );
         element.InnerText = elementValue;
@@ -149,10 +148,7 @@ internal static class SettingsStore
         {
             if (child.Name.Equals( elementName ))
             {
-                resultText = child.InnerText;
-                string text = resultText;
-                text = RijndaelHelper.Decrypt( text, encryptionPassword, encryptionSalt );
-                resultText = text;
+                resultText = RijndaelHelper.Decrypt( child.InnerText, encryptionPassword, encryptionSalt );
                 break;
             }
         }

@@ -22,10 +22,8 @@ namespace MivaDex.TaldaVio
 
         public System.Drawing.Bitmap CaptureToBitmap()
         {
-            Popup popup = this.PanelPopup;
-
             // The popup is opened and closed because it can't be correctly rendered when it's closed
-            popup.IsOpen = true;
+            this.PanelPopup.IsOpen = true;
 
             // Create a render target with the size of the panel
             RenderTargetBitmap newRenderTarget = new RenderTargetBitmap((int)(this.MicroReceiptsPanel.ActualWidth), (int)(this.MicroReceiptsPanel.ActualHeight), 96, 96, PixelFormats.Pbgra32);
@@ -78,8 +76,8 @@ namespace MivaDex.TaldaVio
         {
             set
             {
-                this.MessageTextBlock.FontSize = (double)value;
-                this.CurrentDateTextBlock.FontSize = (double)value;
+                this.MessageTextBlock.FontSize = value;
+                this.CurrentDateTextBlock.FontSize = value;
             }
         }
 

@@ -52,8 +52,7 @@ namespace MivaDex.TaldaVio
         /// <param name="windowObject">Owner window.</param>
         private void CheckOwnerWindow( Window windowObject )
         {
-            Window checkWindow = windowObject;
-            if ( checkWindow == null )
+            if ( windowObject == null )
                 return;
             if ( windowObject.ActualHeight == 0 )
                 return;
@@ -373,25 +372,19 @@ namespace MivaDex.TaldaVio
         /// </summary>
         private void UpdateLanguage()
         {
-            string buttonContext = (string)this.Resources[ "Window_Title" ];
-            this.Title = buttonContext;
+            this.Title = (string)this.Resources[ "Window_Title" ];
 
-            
-            buttonContext = (string)this.Resources[ "Username" ];
-            UserNameLabel.Content = buttonContext;
+            UserNameLabel.Content = (string)this.Resources[ "Username" ];
 
-            buttonContext = (string)this.Resources[ "Password" ];
-            PasswordLabel.Content = buttonContext;
+            PasswordLabel.Content = (string)this.Resources[ "Password" ];
 
-            buttonContext = (string)this.Resources[ "Register" ];
-            RegistrationButton.Content = buttonContext;
+            RegistrationButton.Content = (string)this.Resources[ "Register" ];
 
             RetailerTitleLabel.Content = (string)this.Resources[ "Retailer" ] + "：";
             DeviceNameTitleLabel.Content = (string)this.Resources[ "DeviceName" ]  + "：";
             DeviceIdTitleLabel.Content = (string)this.Resources[ "Id" ]  + "：";
 
-            buttonContext = (string)this.Resources[ "Learn_More_About_Star_Cloud_Services" ];
-            LearnLabel.Content = buttonContext;
+            LearnLabel.Content = (string)this.Resources[ "Learn_More_About_Star_Cloud_Services" ];
 
             CloudServicesLogoImage.Source = (BitmapImage)this.Resources[ "CloudServicesLogo" ];
 
