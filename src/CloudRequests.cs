@@ -445,23 +445,23 @@ internal static class CloudRequests
     }
 
     // プリンターへ送るバイトデータを戻す
-    public static byte[] BuildReceiptCommands(byte[] layoutdata, Emulation emulation, bool isLogo, bool isQRCode, int width, string qRCodeURI)
+    public static byte[] BuildReceiptCommands(byte[] qrCodeData, Emulation emulation, bool isLogo, bool isQRCode, int width, string messageText)
     {
         CultureInfo culture = new CultureInfo("ja-JP");
         string createTime = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss", culture);
 
         if (emulation == Emulation.StarGraphic)
         {
-            return PrinterDataCreator4StarGraphic(layoutdata, isLogo, isQRCode, width, qRCodeURI, createTime);
+            return PrinterDataCreator4StarGraphic(qrCodeData, isLogo, isQRCode, width, messageText, createTime);
         }
         else
         {
-            return PrinterDataCreator4RoughlyEmulation(layoutdata, emulation, isLogo, isQRCode, qRCodeURI, createTime);
+            return PrinterDataCreator4RoughlyEmulation(qrCodeData, emulation, isLogo, isQRCode, messageText, createTime);
         }
     }
 
     // 指定したEmulationのバイトデータを作成
-    private static byte[] PrinterDataCreator4RoughlyEmulation(byte[] layoutdata, Emulation emulation, bool isLogo, bool isQRCode, string qRCodeURI, string createTime)
+    private static byte[] PrinterDataCreator4RoughlyEmulation(byte[] qrCodeData, Emulation emulation, bool isLogo, bool isQRCode, string messageText, string createTime)
     {
         // Create command
         ICommandBuilder builder = StarIoExt.CreateCommandBuilder(emulation);
@@ -484,14 +484,12 @@ internal static class CloudRequests
         {
             builder.AppendAlignment(AlignmentPosition.Center);
 
-            builder.AppendQrCode(layoutdata, QrCodeModel.No2, QrCodeLevel.L, mQrCodeCellSize);
+            builder.AppendQrCode(qrCodeData, QrCodeModel.No2, QrCodeLevel.L, mQrCodeCellSize);
 
             builder.AppendAlignment(AlignmentPosition.Left);
 
             // わざわざスレッドを切っているのは、
             // BitmapをWPF側で生成しているため、STAスレッドから生成する必要があるため。
-            string messageText = qRCodeURI;
-
             Bitmap bitMap = null;
             ThreadStart layoutThreadProc = () => {
                 MicroReceiptsLayout textMicroReceiptsLayout = new MicroReceiptsLayout();
@@ -526,7 +524,7 @@ internal static class CloudRequests
     }
 
     // StarGraphicを使ったバイトデータを作成
-    private static byte[] PrinterDataCreator4StarGraphic(byte[] layoutdata, bool isLogo, bool isQRCode, int width, string qRCodeURI, string createTime)
+    private static byte[] PrinterDataCreator4StarGraphic(byte[] qrCodeData, bool isLogo, bool isQRCode, int width, string messageText, string createTime)
     {
         ICommandBuilder builder = StarIoExt.CreateCommandBuilder(Emulation.StarGraphic);
 
@@ -552,7 +550,7 @@ internal static class CloudRequests
 
         if (isQRCode == true)
         {
-            Bitmap bitmap = QrCodeBitmapGenerator.GenerateBitmap(layoutdata, QrCodeModel.No2, QrCodeLevel.L, mQrCodeCellSize);
+            Bitmap bitmap = QrCodeBitmapGenerator.GenerateBitmap(qrCodeData, QrCodeModel.No2, QrCodeLevel.L, mQrCodeCellSize);
 
             int qrCodePosition = (width - bitmap.Width) / 2;
 
@@ -561,12 +559,10 @@ internal static class CloudRequests
                 qrCodePosition = 0;
             }
 
-            builder.AppendQrCodeWithAbsolutePosition(layoutdata, QrCodeModel.No2, QrCodeLevel.L, mQrCodeCellSize, qrCodePosition);
+            builder.AppendQrCodeWithAbsolutePosition(qrCodeData, QrCodeModel.No2, QrCodeLevel.L, mQrCodeCellSize, qrCodePosition);
 
             // わざわざスレッドを切っているのは、
             // BitmapをWPF側で生成しているため、STAスレッドから生成する必要があるため。
-            string messageText = qRCodeURI;
-
             Bitmap sendBitmap = null;
             ThreadStart layoutThreadProc = () => {
                 MicroReceiptsLayout textMicroReceiptsLayout = new MicroReceiptsLayout();
