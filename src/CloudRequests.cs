@@ -35,7 +35,7 @@ internal static class CloudRequests
     private static readonly int mQrCodeCellSize = 4;
 
     private static readonly int mPrintMaxWidth = 320;
-    private static readonly int mMarginWidth = 20;
+    private static readonly int mTextFontSize = 20;
 
     #endregion
 
@@ -497,7 +497,7 @@ internal static class CloudRequests
                 textMicroReceiptsLayout.Message = messageText;
                 textMicroReceiptsLayout.Date = createTime;
                 textMicroReceiptsLayout.PanelWidth = mPrintMaxWidth;
-                textMicroReceiptsLayout.TextFontSize = mMarginWidth;
+                textMicroReceiptsLayout.TextFontSize = mTextFontSize;
                 if (emulation == Emulation.EscPosMobile)
                 {
                     textMicroReceiptsLayout.TextBlockAlignment = TextAlignment.Left;
@@ -570,7 +570,7 @@ internal static class CloudRequests
                 textMicroReceiptsLayout.Message = messageText;
                 textMicroReceiptsLayout.Date = createTime;
                 textMicroReceiptsLayout.PanelWidth = mPrintMaxWidth;
-                textMicroReceiptsLayout.TextFontSize = mMarginWidth;
+                textMicroReceiptsLayout.TextFontSize = mTextFontSize;
 
                 sendBitmap = textMicroReceiptsLayout.CaptureToBitmap();
             };

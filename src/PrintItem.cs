@@ -3,7 +3,7 @@ internal struct PrintItem
     public int Id { get; set; }
     public string Title { get; set; }
     public string Description { get; set; }
-    public bool IsEnabled { get; set; }
+    public bool IsPassword { get; set; }
 
     /// <summary>
     /// コンストラクタ
@@ -20,12 +20,12 @@ internal struct PrintItem
     /// <param name="id">ID</param>
     /// <param name="title">タイトル</param>
     /// <param name="description">説明</param>
-    /// <param name="isEnabled">有効か否か</param>
-    public PrintItem(int id, string title, string description, bool isEnabled) : this()
+    /// <param name="isPassword">パスワードか否か</param>
+    public PrintItem(int id, string title, string description, bool isPassword) : this()
     {
         Id = id;
         Title = title;
         Description = description;
-        IsEnabled = isEnabled;
+        IsPassword = isPassword;
     }
 }

@@ -48,30 +48,30 @@ namespace MivaDex
             {
                 Configuration.Load();
 
-                string serverUrl = SettingsStore.DeviceName;
-                string serverPath = SettingsStore.UserName;
-                string resultUrl = SettingsStore.StoreId;
-                string accessToken = SettingsStore.ServerHost;
+                string retailerKey = SettingsStore.DeviceName;
+                string deviceSession = SettingsStore.UserName;
+                string retailerId = SettingsStore.StoreId;
+                string deviceId = SettingsStore.ServerHost;
                 string timestamp = DateTime.UtcNow.ToString("ddd, dd MMM yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + " GMT";
 
                 Thread thread = new Thread(delegate()
                 {
-                    OnUploadedDataResultEvent(CloudRequests.UploadBinary(data, emulation, characterCode, width, serverUrl, serverPath, resultUrl, accessToken, timestamp).Result);
+                    OnUploadedDataResultEvent(CloudRequests.UploadBinary(data, emulation, characterCode, width, retailerKey, deviceSession, retailerId, deviceId, timestamp).Result);
                 });
 
                 thread.Start();
 
-                return CloudRequests.BuildSignature(resultUrl, accessToken, timestamp);
+                return CloudRequests.BuildSignature(retailerId, deviceId, timestamp);
             }
 
             public static byte[] UploadBitmap(Bitmap bitmap)
             {
                 Configuration.Load();
 
-                string serverUrl = SettingsStore.DeviceName;
-                string serverPath = SettingsStore.UserName;
-                string resultUrl = SettingsStore.StoreId;
-                string accessToken = SettingsStore.ServerHost;
+                string retailerKey = SettingsStore.DeviceName;
+                string deviceSession = SettingsStore.UserName;
+                string retailerId = SettingsStore.StoreId;
+                string deviceId = SettingsStore.ServerHost;
 
                 string timestamp = DateTime.UtcNow.ToString("ddd, dd MMM yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + " GMT";
 
@@ -79,25 +79,25 @@ namespace MivaDex
 
                 var thread = new Thread(delegate()
                 {
-                    OnUploadedBitmapResultEvent(CloudRequests.UploadImage(bitmapCopy, serverUrl, serverPath, resultUrl, accessToken, timestamp).Result);
+                    OnUploadedBitmapResultEvent(CloudRequests.UploadImage(bitmapCopy, retailerKey, deviceSession, retailerId, deviceId, timestamp).Result);
                     bitmapCopy.Dispose();
                 });
 
                 thread.Start();
 
-                return CloudRequests.BuildSignature(resultUrl, accessToken, timestamp);
+                return CloudRequests.BuildSignature(retailerId, deviceId, timestamp);
             }
 
             public static void UpdateStatus(string status)
             {
                 Configuration.Load();
 
-                string serverUrl = SettingsStore.StoreId;
-                string serverPath = SettingsStore.ServerHost;
+                string retailerId = SettingsStore.StoreId;
+                string deviceId = SettingsStore.ServerHost;
                 
                 var thread = new Thread(delegate()
                 {
-                    OnUpdatedStatusResultEvent(CloudRequests.UploadText(status, serverUrl, serverPath).Result);
+                    OnUpdatedStatusResultEvent(CloudRequests.UploadText(status, retailerId, deviceId).Result);
                 });
 
                 thread.Start();
@@ -106,15 +106,15 @@ namespace MivaDex
             public static byte[] GenerateAllReceipts(byte[] url, Emulation emulation, Boolean info, Boolean qrCode)
             {
                 Configuration.Load();
-                string terminalId = SettingsStore.TerminalId;
-                return CloudRequests.BuildReceiptCommands(url, emulation, info, qrCode, 0, terminalId);
+                string retailerName = SettingsStore.TerminalId;
+                return CloudRequests.BuildReceiptCommands(url, emulation, info, qrCode, 0, retailerName);
             }
 
             public static byte[] GenerateAllReceipts(byte[] url, Emulation emulation, Boolean info, Boolean qrCode, int width)
             {
                 Configuration.Load();
-                string terminalId = SettingsStore.TerminalId;
-                return CloudRequests.BuildReceiptCommands(url, emulation, info, qrCode, width, terminalId);
+                string retailerName = SettingsStore.TerminalId;
+                return CloudRequests.BuildReceiptCommands(url, emulation, info, qrCode, width, retailerName);
             }
         }
     }

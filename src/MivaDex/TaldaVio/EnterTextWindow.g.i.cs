@@ -152,7 +152,7 @@ namespace MivaDex.TaldaVio {
                 EnterTextStackPanel.Children.Add(titleLabel);
 
                 object input = null;
-                if (item.IsEnabled) {
+                if (item.IsPassword) {
                     PasswordBox passwordBox = new PasswordBox();
                     passwordBox.Width = 300;
                     passwordBox.Margin = new Thickness(0, 0, 0, 10);

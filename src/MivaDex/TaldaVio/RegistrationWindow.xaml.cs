@@ -189,15 +189,15 @@ namespace MivaDex.TaldaVio
         /// <summary>
         /// Request register to server.
         /// </summary>
-        /// <param name="apiKey">Api key.</param>
-        /// <param name="deviceId">Device id.</param>
-        private CloudRequests.CreateDeviceResult RequestRegistration( string apiKey, string deviceId )
+        /// <param name="retailerKey">Retailer key.</param>
+        /// <param name="retailerSession">Retailer session.</param>
+        private CloudRequests.CreateDeviceResult RequestRegistration( string retailerKey, string retailerSession )
         {
             CloudRequests.CreateDeviceResult reResult = new CloudRequests.CreateDeviceResult(false, "", "", "");
 
             ProgressBarWindow pbw = new ProgressBarWindow( (string)this.Resources["ConnectingToServer"], OwnerWindow, () =>
             {
-                reResult = CloudRequests.CreateDevice( apiKey, deviceId );
+                reResult = CloudRequests.CreateDevice( retailerKey, retailerSession );
             } );
             pbw.ShowDialog();
 
